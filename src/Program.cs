@@ -60,7 +60,7 @@ namespace NGenBeam
             }
             Process ngenProcess = new Process();
 
-            ngenProcess.StartInfo.FileName = RuntimeEnvironment.GetRuntimeDirectory() + "ngen";
+            ngenProcess.StartInfo.FileName = Path.Combine(RuntimeEnvironment.GetRuntimeDirectory(), "ngen");
             // A blank argument passes only the verb, such as "Display". Otherwise the verb comes
             // first, as in "Uninstall ESGraphics3.dll".
             if (arguments == null || arguments.Trim().Length == 0)
