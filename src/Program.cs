@@ -85,6 +85,7 @@ namespace NGenBeam
                 // so the buffer is complete when it is returned.
                 ngenProcess.WaitForExit();
             }
+            ngenProcess.Dispose();
             return outputLines;
         }
 
