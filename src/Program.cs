@@ -95,7 +95,7 @@ namespace NGenBeam
             if (!string.IsNullOrEmpty(outLine.Data))
             {
                 outputLines.Add(outLine.Data);
-                Log("" + outLine.Data);
+                Log(outLine.Data);
             }
         }
 
